@@ -774,9 +774,9 @@ namespace Daldelor.Tools
                 case "1":
                     return "ECO mode";
                 case "2":
-                    return "CF502";
+                    return "CF50";
                 case "3":
-                    return "CF603";
+                    return "CF60";
             }
             return "0";
         }
