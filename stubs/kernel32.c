@@ -28,19 +28,19 @@ static void profile_path(char *path, size_t size)
 }
 
 /* The whole profile as one zero-terminated text; a missing file reads as empty. */
-static char *read_profile(long *length)
+static char *read_profile(const char *path, long *length)
 {
-    char path[4096];
-    profile_path(path, sizeof path);
     FILE *f = fopen(path, "rb");
     long size = 0;
     if (f != NULL && fseek(f, 0, SEEK_END) == 0)
         size = ftell(f);
-    char *text = malloc(size > 0 ? size + 1 : 1);
+    if (size < 0)
+        size = 0;
+    char *text = malloc(size + 1);
     if (f != NULL)
     {
         rewind(f);
-        size = (long)fread(text, 1, size > 0 ? size : 0, f);
+        size = (long)fread(text, 1, size, f);
         fclose(f);
     }
     text[size] = '\0';
@@ -89,8 +89,10 @@ int GetProfileString(const char *section, const char *key, const char *fallback,
 {
     if (size <= 0)
         return 0;
+    char path[4096];
+    profile_path(path, sizeof path);
     long length;
-    char *text = read_profile(&length);
+    char *text = read_profile(path, &length);
     struct place p = find(text, length, section, key);
     const char *value = fallback != NULL ? fallback : "";
     long count = (long)strlen(value);
@@ -109,11 +111,11 @@ int GetProfileString(const char *section, const char *key, const char *fallback,
 
 int WriteProfileString(const char *section, const char *key, const char *value)
 {
-    long length;
-    char *text = read_profile(&length);
-    struct place p = find(text, length, section, key);
     char path[4096];
     profile_path(path, sizeof path);
+    long length;
+    char *text = read_profile(path, &length);
+    struct place p = find(text, length, section, key);
     FILE *f = fopen(path, "wb");
     if (f == NULL)
     {
