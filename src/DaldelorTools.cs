@@ -559,12 +559,15 @@ namespace Daldelor.Tools
         /// <param name="frm">Form</param>
         public void SaveFormPicture(Form frm)
         {
+            Bitmap b = null;
+            Graphics g = null;
+            FileStream fs = null;
             try
             {
                 // The bitmap is the outer size of the form, so the capture includes the border and
                 // title bar.
-                Bitmap b = new Bitmap(frm.Width, frm.Height);
-                Graphics g = Graphics.FromImage(b);
+                b = new Bitmap(frm.Width, frm.Height);
+                g = Graphics.FromImage(b);
                 // CopyFromScreen takes whatever is on screen at that place, so windows overlapping
                 // the form appear in the image.
                 g.CopyFromScreen(new Point(frm.Location.X, frm.Location.Y), new Point(0, 0), new Size(frm.Width, frm.Height));
@@ -584,7 +587,7 @@ namespace Daldelor.Tools
                 frm.BringToFront();
                 frm.Refresh();
 
-                FileStream fs = (FileStream)SaveFileDialog1.OpenFile();
+                fs = (FileStream)SaveFileDialog1.OpenFile();
 
                 // FilterIndex is 1-based and follows the order of the Filter entries above; it
                 // decides the format, not the typed extension.
@@ -608,7 +611,16 @@ namespace Daldelor.Tools
                 }
                 fs.Close();
             }
-            catch (Exception ) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                if (fs != null) fs.Close();
+                if (g != null) g.Dispose();
+                if (b != null) b.Dispose();
+            }
         }
         /// <summary>
         /// 讀取檔案APF.ver的版本
