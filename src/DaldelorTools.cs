@@ -164,19 +164,19 @@ namespace Daldelor.Tools
                 // other containers are not reached.
                 if (ctrl is TabControl)
                 {
-                    setComboOBJ(((TabControl)ctrl).Controls);
+                    setComboOBJ(ctrl.Controls);
                 }
                 else if (ctrl is TabPage)
                 {
-                    setComboOBJ(((TabPage)ctrl).Controls);
+                    setComboOBJ(ctrl.Controls);
                 }
                 else if (ctrl is Panel)
                 {
-                    setComboOBJ(((Panel)ctrl).Controls);
+                    setComboOBJ(ctrl.Controls);
                 }
                 else if (ctrl is GroupBox)
                 {
-                    setComboOBJ(((GroupBox)ctrl).Controls);
+                    setComboOBJ(ctrl.Controls);
                 }
                 else if (ctrl is ComboBox)
                 {
@@ -561,7 +561,7 @@ namespace Daldelor.Tools
         {
             Bitmap b = null;
             Graphics g = null;
-            FileStream fs = null;
+            Stream fs = null;
             try
             {
                 // The bitmap is the outer size of the form, so the capture includes the border and
@@ -587,7 +587,7 @@ namespace Daldelor.Tools
                 frm.BringToFront();
                 frm.Refresh();
 
-                fs = (FileStream)SaveFileDialog1.OpenFile();
+                fs = SaveFileDialog1.OpenFile();
 
                 // FilterIndex is 1-based and follows the order of the Filter entries above; it
                 // decides the format, not the typed extension.
