@@ -255,7 +255,7 @@ namespace Daldelor.Tools
                 {
                     // The parse is done only to test the name; any name not of the form COM plus a
                     // number throws and is dropped.
-                    int PortNum = Convert.ToInt32(PortNameArray[count].Remove(0, "COM".Length));
+                    Convert.ToInt32(PortNameArray[count].Remove(0, "COM".Length));
                 }
                 catch (Exception)
                 {
@@ -273,8 +273,7 @@ namespace Daldelor.Tools
         /// <returns>16進位字串</returns>
         public static string ColorToHex(Color c)
         {
-            string hex = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
-            return hex;
+            return "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
         }
         /// <summary>
         /// 16進位字串轉換成顏色格式
