@@ -394,9 +394,9 @@ namespace Daldelor.Tools
             {
                 // The second character of 0.5 formatted in the current culture is its decimal
                 // separator, either "." or ",".
-                string x = 0.5f.ToString().Substring(1, 1);
-                if (x == "," && e.KeyChar == '.') e.Handled = true;
-                if (x == "." && e.KeyChar == ',') e.Handled = true;
+                string decimalSeparator = 0.5f.ToString().Substring(1, 1);
+                if (decimalSeparator == "," && e.KeyChar == '.') e.Handled = true;
+                if (decimalSeparator == "." && e.KeyChar == ',') e.Handled = true;
                 TextBox tx = sender as TextBox;
                 // Setting KeyChar to '\0' discards the key, so a separator is refused as the first
                 // character and whenever the text already has one.
@@ -418,9 +418,9 @@ namespace Daldelor.Tools
             {
                 // The second character of 0.5 formatted in the current culture is its decimal
                 // separator; the other separator key is rejected.
-                string x = 0.5f.ToString().Substring(1, 1);
-                if (x == "," && e.KeyChar == '.') e.Handled = true;
-                if (x == "." && e.KeyChar == ',') e.Handled = true;
+                string decimalSeparator = 0.5f.ToString().Substring(1, 1);
+                if (decimalSeparator == "," && e.KeyChar == '.') e.Handled = true;
+                if (decimalSeparator == "." && e.KeyChar == ',') e.Handled = true;
                 TextBox tx = sender as TextBox;
                 if (tx.Text == "") e.KeyChar = '\0';
                 for (int i = 0; i < tx.Text.Length; i++)
