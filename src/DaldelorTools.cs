@@ -455,9 +455,9 @@ namespace Daldelor.Tools
             if (txIntLeave.Text == "") txIntLeave.Text = "0";
             // Tag must hold "min,max", for example "0,100"; a missing Tag or a text that is not a
             // number throws.
-            string[] RangCof = txIntLeave.Tag.ToString().Split(',');
-            int i_Min = Convert.ToInt32(RangCof[0]);
-            int i_Max = Convert.ToInt32(RangCof[1]);
+            string[] RangeLimits = txIntLeave.Tag.ToString().Split(',');
+            int i_Min = Convert.ToInt32(RangeLimits[0]);
+            int i_Max = Convert.ToInt32(RangeLimits[1]);
             int Data = Convert.ToInt32(txIntLeave.Text);
 
             if (Data < i_Min) txIntLeave.Text = i_Min.ToString();
@@ -475,9 +475,9 @@ namespace Daldelor.Tools
             if (txFloatLeave.Text == "") txFloatLeave.Text = "0";
             // Tag must hold "min,max", parsed in the current culture, so a culture using "," as
             // decimal separator cannot split values like "0,5".
-            string[] RangCof = txFloatLeave.Tag.ToString().Split(',');
-            float f_Min = Convert.ToSingle(RangCof[0]);
-            float f_Max = Convert.ToSingle(RangCof[1]);
+            string[] RangeLimits = txFloatLeave.Tag.ToString().Split(',');
+            float f_Min = Convert.ToSingle(RangeLimits[0]);
+            float f_Max = Convert.ToSingle(RangeLimits[1]);
             float Data = Convert.ToSingle(txFloatLeave.Text);
 
             if (Data < f_Min) txFloatLeave.Text = f_Min.ToString("####0.0");
