@@ -639,17 +639,17 @@ namespace Daldelor.Tools
                 Byte[] APFData = br.ReadBytes((int)fs.Length);
                 int IDstartPos = APFData[0];
                 int IDstringByteLen = APFData[1];
-                byte[] GetbyteID = new byte[IDstringByteLen];
+                byte[] IDbytes = new byte[IDstringByteLen];
                 for (int i = 0; i < IDstringByteLen; i++)
                 {
                     // Byte 0 of the file gives the start position and byte 1 the ID length; entry
                     // i is read from start + start*i, so with start 3 and length 2 the bytes at 3
                     // and 6 are taken.
-                    GetbyteID[i] = APFData[IDstartPos + IDstartPos * i];
+                    IDbytes[i] = APFData[IDstartPos + IDstartPos * i];
                 }
                 // Encoding.Default is the system ANSI code page, so the same bytes can decode
                 // differently on machines with other regional settings.
-                ApfId = System.Text.Encoding.Default.GetString(GetbyteID);
+                ApfId = System.Text.Encoding.Default.GetString(IDbytes);
             }
             catch (Exception) { }
             finally
