@@ -15,7 +15,7 @@ using Xunit;
 namespace Daldelor.Tools.Tests
 {
     /// <summary>
-    /// One test a job of DaldelorTools, then the rules those jobs rest on.
+    /// Tests of the DaldelorTools helpers and TextBox handlers, run on an X display.
     /// </summary>
     public class DaldelorToolsTests : IDisposable
     {
